@@ -103,6 +103,11 @@ namespace EvbeVex.Databeam.Tests
       {
         Assert.Equal(2, excel.OutlookMail(page, "to@example.com", "subject"));
         Assert.Equal(2, excel.ReturnCode);
+
+        //The page is closed again: it can be opened for writing alone
+        using (FileStream stream = new FileStream(page, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+        }
       }
     }
 

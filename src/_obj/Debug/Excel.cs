@@ -262,13 +262,13 @@ namespace EvbeVex.Databeam
         //Creating a new XLS file with specified Columns and Rows <= 10
         try
         {
-          _Cells[0] = Array.CreateInstance(typeof(String), Columns, Rows);
+          _Cells[0] = Array.CreateInstance(typeof(String), Rows, Columns);
 
           for (int i=0; i<Columns; i++)
           {
             for (int j=0; j<Rows; j++)
             {
-              _Cells[0].SetValue(String.Empty, i, j);
+              _Cells[0].SetValue(String.Empty, j, i);
             }
           }
         }
@@ -969,6 +969,8 @@ namespace EvbeVex.Databeam
 
             objBook.GetType().InvokeMember("SaveAs", BindingFlags.InvokeMethod, null, objBook, args);
           }
+          else
+            _ReturnCode = 2;
 
         }
         catch (Exception ex)
@@ -977,7 +979,7 @@ namespace EvbeVex.Databeam
           _ReturnCode = 2;
           return 2;
         }
-        return 0;
+        return _ReturnCode;
       }
       _ReturnCode = 100;
       return 100;
@@ -1064,6 +1066,8 @@ namespace EvbeVex.Databeam
 
             objBook.GetType().InvokeMember("SaveAs", BindingFlags.InvokeMethod, null, objBook, args);
           }
+          else
+            _ReturnCode = 2;
         }
         catch (Exception ex)
         {
@@ -1071,7 +1075,7 @@ namespace EvbeVex.Databeam
           _ReturnCode = 2;
           return 2;
         }
-        return 0;
+        return _ReturnCode;
       }
       _ReturnCode = 100;
       return 100;
@@ -1116,6 +1120,7 @@ namespace EvbeVex.Databeam
           _Except = Ex;
           _ReturnCode = 2;
         }
+        sr.Close();
       }
       else
         _ReturnCode = 1;
@@ -1155,12 +1160,19 @@ namespace EvbeVex.Databeam
           objMail.GetType().InvokeMember("HTMLBody", BindingFlags.SetProperty, null, objMail, new Object[] {sr.ReadToEnd()});
    
           objMail.GetType().InvokeMember( "Display", BindingFlags.InvokeMethod, null, objMail, new Object[1] );
+
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(objMail);
+          objMail = null;
+
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(objOutlook);
+          objOutlook = null;
         }
         catch (Exception Ex)
         {
           _Except = Ex;
           _ReturnCode = 2;
         }
+        sr.Close();
       }
       else
         _ReturnCode = 1;
