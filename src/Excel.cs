@@ -413,8 +413,8 @@ namespace EvbeVex.Databeam
             object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {s});
             objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
-            object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-            object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[s-1].GetLength(0), _Cells[s-1].GetLength(1)});
+            object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+            object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[s-1].GetLength(0), _Cells[s-1].GetLength(1)});
             
             //1-based Array
             objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[s -1]});
@@ -422,8 +422,8 @@ namespace EvbeVex.Databeam
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
             objRange = null;
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-            objRane = null;
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+            objUsedRange = null;
 
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
             objSheet = null;
@@ -492,8 +492,8 @@ namespace EvbeVex.Databeam
           objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
           SheetName = objSheet.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, objSheet, null).ToString();
-          object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-          object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
+          object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+          object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
           
           //1-based Array
           objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[SheetIndex-1]});
@@ -501,8 +501,8 @@ namespace EvbeVex.Databeam
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
           objRange = null;
 
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-          objRane = null;
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+          objUsedRange = null;
 
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
           objSheet = null;
@@ -569,8 +569,8 @@ namespace EvbeVex.Databeam
           object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {SheetIndex});
           objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
-          object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-          object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
+          object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+          object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
           
           //1-based Array
           objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[SheetIndex-1]});
@@ -578,8 +578,8 @@ namespace EvbeVex.Databeam
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
           objRange = null;
 
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-          objRane = null;
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+          objUsedRange = null;
 
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
           objSheet = null;
@@ -689,8 +689,8 @@ namespace EvbeVex.Databeam
           object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {SheetIndex});
           objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
-          object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-          object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
+          object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+          object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
           
           //1-based Array
           objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[SheetIndex-1]});
@@ -698,8 +698,8 @@ namespace EvbeVex.Databeam
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
           objRange = null;
 
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-          objRane = null;
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+          objUsedRange = null;
 
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
           objSheet = null;
@@ -808,8 +808,8 @@ namespace EvbeVex.Databeam
           object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {SheetIndex});
           objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
-          object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-          object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
+          object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+          object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[SheetIndex-1].GetLength(0), _Cells[SheetIndex-1].GetLength(1)});
 
           //1-based Array
           objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[SheetIndex-1]});
@@ -817,8 +817,8 @@ namespace EvbeVex.Databeam
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
           objRange = null;
 
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-          objRane = null;
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+          objUsedRange = null;
 
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
           objSheet = null;
@@ -929,8 +929,8 @@ namespace EvbeVex.Databeam
             object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {s});
             objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
-            object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-            object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[s-1].GetLength(0), _Cells[s-1].GetLength(1)});
+            object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+            object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[s-1].GetLength(0), _Cells[s-1].GetLength(1)});
             
             //1-based Array
             objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[s -1]});
@@ -938,8 +938,8 @@ namespace EvbeVex.Databeam
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
             objRange = null;
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-            objRane = null;
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+            objUsedRange = null;
 
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
             objSheet = null;
@@ -1023,8 +1023,8 @@ namespace EvbeVex.Databeam
             object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {s});
             objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
-            object objRane = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
-            object objRange = objRane.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objRane, new Object[] {_Cells[s-1].GetLength(0), _Cells[s-1].GetLength(1)});
+            object objUsedRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
+            object objRange = objUsedRange.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, objUsedRange, new Object[] {_Cells[s-1].GetLength(0), _Cells[s-1].GetLength(1)});
             
             //1-based Array
             objRange.GetType().InvokeMember("FormulaR1C1", BindingFlags.SetProperty, null, objRange, new Object[] {_Cells[s -1]});
@@ -1032,8 +1032,8 @@ namespace EvbeVex.Databeam
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objRange);
             objRange = null;
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(objRane);
-            objRane = null;
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(objUsedRange);
+            objUsedRange = null;
 
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
             objSheet = null;
