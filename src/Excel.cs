@@ -163,8 +163,8 @@ namespace EvbeVex.Databeam
 
       objExcelApp = Activator.CreateInstance(excelApp);
 
-      objExcelApp.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, objExcelApp, new Object[] {(bool) false});
-      objExcelApp.GetType().InvokeMember("DisplayAlerts", BindingFlags.SetProperty, null, objExcelApp, new Object[] {(bool) false});
+      objExcelApp.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, objExcelApp, new Object[] {false});
+      objExcelApp.GetType().InvokeMember("DisplayAlerts", BindingFlags.SetProperty, null, objExcelApp, new Object[] {false});
 
       objWorkBooks = objExcelApp.GetType().InvokeMember("Workbooks", BindingFlags.GetProperty, null, objExcelApp, null);
       objBook = null;
@@ -231,7 +231,7 @@ namespace EvbeVex.Databeam
         {
           string[] Sheets = null;
 
-          objExcelApp.GetType().InvokeMember("SheetsInNewWorkbook", BindingFlags.SetProperty, null, objExcelApp, new Object[] {(int) 1});
+          objExcelApp.GetType().InvokeMember("SheetsInNewWorkbook", BindingFlags.SetProperty, null, objExcelApp, new Object[] {1});
           object objSheets = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, null);
           
           Int32 SheetCount = (Int32) objSheets.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, objSheets, null);
@@ -239,7 +239,7 @@ namespace EvbeVex.Databeam
 
           for (int i = 0; i < SheetCount; i++)
           {
-            object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {(int) (i+1)});
+            object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {i+1});
             Sheets[i] = (string) objSheet.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, objSheet, null);
 
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
@@ -336,7 +336,7 @@ namespace EvbeVex.Databeam
 
           for (int i = 0; i < SheetCount; i++)
           {
-            object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {(int) (i+1)});
+            object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {i+1});
             Sheets[i] = (string) objSheet.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, objSheet, null);
 
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
@@ -361,7 +361,7 @@ namespace EvbeVex.Databeam
         {
           for (int i = 1; i <= _Sheets.Length; i++)
           {
-            object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {(int) i});
+            object objSheet = objBook.GetType().InvokeMember("Sheets", BindingFlags.GetProperty, null, objBook, new Object[] {i});
             objSheet.GetType().InvokeMember("Select", BindingFlags.GetProperty, null, objSheet, null);
 
             object objRange = objSheet.GetType().InvokeMember("UsedRange", BindingFlags.InvokeMethod, null, objSheet, null);
@@ -1150,10 +1150,10 @@ namespace EvbeVex.Databeam
           // Initialize Outlook for automation
           object objOutlook = Activator.CreateInstance(outlook);
             
-          object objMail = objOutlook.GetType().InvokeMember( "CreateItem", BindingFlags.GetProperty, null, objOutlook, new Object[] {(int) 0} );
+          object objMail = objOutlook.GetType().InvokeMember( "CreateItem", BindingFlags.GetProperty, null, objOutlook, new Object[] {0} );
 
-          objMail.GetType().InvokeMember("BodyFormat", BindingFlags.SetProperty, null, objMail, new Object[] {(int) 2});   
-          objMail.GetType().InvokeMember("Importance", BindingFlags.SetProperty, null, objMail, new Object[] {(int) 2});
+          objMail.GetType().InvokeMember("BodyFormat", BindingFlags.SetProperty, null, objMail, new Object[] {2});   
+          objMail.GetType().InvokeMember("Importance", BindingFlags.SetProperty, null, objMail, new Object[] {2});
 
           objMail.GetType().InvokeMember("To", BindingFlags.SetProperty, null, objMail, new Object[] {AddressTo});   
           objMail.GetType().InvokeMember("Subject", BindingFlags.SetProperty, null, objMail, new Object[] {Subject});   
