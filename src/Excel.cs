@@ -444,14 +444,14 @@ namespace EvbeVex.Databeam
           System.Runtime.InteropServices.Marshal.ReleaseComObject(objOptions);
           objOptions = null;
 
-          const int xlSheetType=0;
-          const int xlSourceSheet=0;
+          const int xlSourceWorkbook=0;
+          const int xlHtmlStatic=0;
 
-          object[] PublishArgs = {xlSheetType,
+          object[] PublishArgs = {xlSourceWorkbook,
                                   fileHtml,
                                   null,
                                   null,
-                                  xlSourceSheet,
+                                  xlHtmlStatic,
                                   "evbevex",
                                   null};
 
@@ -524,14 +524,14 @@ namespace EvbeVex.Databeam
 
           Title = trialtext;
 
-          const int xlSheetType=1;
-          const int xlSourceSheet=0;
+          const int xlSourceSheet=1;
+          const int xlHtmlStatic=0;
 
-          object[] PublishArgs = {xlSheetType,
+          object[] PublishArgs = {xlSourceSheet,
                                   fileHtml,
                                   SheetName,
                                   null,
-                                  xlSourceSheet,
+                                  xlHtmlStatic,
                                   "evbevex",
                                   Title};
 
@@ -589,17 +589,17 @@ namespace EvbeVex.Databeam
         {
           if (Convert.ToInt32(Version) <= 9)
           {
-            const int xlTextWindows = 1;
-            const int xlTextMac     = 20;
+            const int xlNoChange    = 1;
+            const int xlTextWindows = 20;
 
             object[] args = new object[] { 
                                            fileTxt, 
-                                           xlTextMac, 
+                                           xlTextWindows, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlTextWindows,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -646,17 +646,17 @@ namespace EvbeVex.Databeam
           else
           {
             //New file formats: Excel.XlFileFormat
-            const Int32 xlTextWindows = 1;
-            const Int32 xlTextMac     = 20;
+            const Int32 xlNoChange    = 1;
+            const Int32 xlTextWindows = 20;
 
             object[] args = new object[] { 
                                            fileTxt, 
-                                           xlTextMac, 
+                                           xlTextWindows, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlTextWindows,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -709,17 +709,17 @@ namespace EvbeVex.Databeam
         {
           if (Convert.ToInt32(Version) <= 9)
           {
-            const int xlCSVWindows = 1;
-            const int xlCSVMac     = 6;
+            const int xlNoChange = 1;
+            const int xlCSV      = 6;
 
             object[] args = new object[] { 
                                            fileCsv, 
-                                           xlCSVMac, 
+                                           xlCSV, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlCSVWindows,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -765,17 +765,17 @@ namespace EvbeVex.Databeam
           }
           else
           {
-            const Int32 xlCSVWindows = 1;
-            const Int32 xlCSVMac     = 6;
+            const Int32 xlNoChange = 1;
+            const Int32 xlCSV      = 6;
 
             object[] args = new object[] { 
                                            fileCsv, 
-                                           xlCSVMac, 
+                                           xlCSV, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlCSVWindows,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -828,7 +828,7 @@ namespace EvbeVex.Databeam
         {
           if (Convert.ToInt32(Version) <= 9)
           {
-            const int xlWorkbookNormal    = 1;
+            const int xlNoChange          = 1;
             const int xlXMLSpreadsheet    = 46;
 
             object[] args = new object[] {
@@ -838,7 +838,7 @@ namespace EvbeVex.Databeam
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlWorkbookNormal,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -884,7 +884,7 @@ namespace EvbeVex.Databeam
           }
           else
           {
-            const Int32 xlWorkbookNormal    = 1;
+            const Int32 xlNoChange          = 1;
             const Int32 xlXMLSpreadsheet    = 46;
 
             object[] args = new object[] { 
@@ -894,7 +894,7 @@ namespace EvbeVex.Databeam
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlWorkbookNormal,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -950,17 +950,17 @@ namespace EvbeVex.Databeam
         {
           if (Convert.ToInt32(Version)  >= 12)
           {
-            const int xlWorkbookNormal    = 1;
-            const int xlExcel12           = 51;
+            const int xlNoChange          = 1;
+            const int xlOpenXMLWorkbook   = 51;
 
             object[] args = new object[] { 
                                            fileXlsx, 
-                                           xlExcel12, 
+                                           xlOpenXMLWorkbook, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlWorkbookNormal,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -1047,7 +1047,7 @@ namespace EvbeVex.Databeam
 
           if (Convert.ToInt32(Version)  >= 12) //Excel 2007
           {
-            const Int32 xlWorkbookNormal    = 1;
+            const Int32 xlNoChange          = 1;
             const Int32 xlExcel8            = 56;
 
             object[] args = new object[] { 
@@ -1057,7 +1057,7 @@ namespace EvbeVex.Databeam
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           xlWorkbookNormal,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
