@@ -587,11 +587,11 @@ namespace EvbeVex.Databeam
 
         try
         {
+          const int xlNoChange    = 1;
+          const int xlTextWindows = 20;
+
           if (Convert.ToInt32(Version) <= 9)
           {
-            const int xlNoChange    = 1;
-            const int xlTextWindows = 20;
-
             object[] args = new object[] { 
                                            fileTxt, 
                                            xlTextWindows, 
@@ -611,12 +611,12 @@ namespace EvbeVex.Databeam
           {
             object[] args = new object[] { 
                                            fileTxt, 
-                                           20, 
+                                           xlTextWindows, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           1,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -629,12 +629,12 @@ namespace EvbeVex.Databeam
           {
             object[] args = new object[] { 
                                            fileTxt, 
-                                           20, 
+                                           xlTextWindows, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           1,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -646,9 +646,6 @@ namespace EvbeVex.Databeam
           else
           {
             //New file formats: Excel.XlFileFormat
-            const Int32 xlNoChange    = 1;
-            const Int32 xlTextWindows = 20;
-
             object[] args = new object[] { 
                                            fileTxt, 
                                            xlTextWindows, 
@@ -707,11 +704,11 @@ namespace EvbeVex.Databeam
 
         try
         {
+          const int xlNoChange = 1;
+          const int xlCSV      = 6;
+
           if (Convert.ToInt32(Version) <= 9)
           {
-            const int xlNoChange = 1;
-            const int xlCSV      = 6;
-
             object[] args = new object[] { 
                                            fileCsv, 
                                            xlCSV, 
@@ -731,12 +728,12 @@ namespace EvbeVex.Databeam
           {
             object[] args = new object[] { 
                                            fileCsv, 
-                                           6, 
+                                           xlCSV, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           1,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -749,12 +746,12 @@ namespace EvbeVex.Databeam
           {
             object[] args = new object[] { 
                                            fileCsv, 
-                                           6, 
+                                           xlCSV, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           1,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -765,9 +762,6 @@ namespace EvbeVex.Databeam
           }
           else
           {
-            const Int32 xlNoChange = 1;
-            const Int32 xlCSV      = 6;
-
             object[] args = new object[] { 
                                            fileCsv, 
                                            xlCSV, 
@@ -826,11 +820,11 @@ namespace EvbeVex.Databeam
 
         try
         {
+          const int xlNoChange          = 1;
+          const int xlXMLSpreadsheet    = 46;
+
           if (Convert.ToInt32(Version) <= 9)
           {
-            const int xlNoChange          = 1;
-            const int xlXMLSpreadsheet    = 46;
-
             object[] args = new object[] {
                                            fileXml, 
                                            xlXMLSpreadsheet, 
@@ -850,12 +844,12 @@ namespace EvbeVex.Databeam
           {
             object[] args = new object[] { 
                                            fileXml, 
-                                           46, 
+                                           xlXMLSpreadsheet, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           1,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -868,12 +862,12 @@ namespace EvbeVex.Databeam
           {
             object[] args = new object[] { 
                                            fileXml, 
-                                           46, 
+                                           xlXMLSpreadsheet, 
                                            unknown, 
                                            unknown, 
                                            unknown, 
                                            unknown,
-                                           1,
+                                           xlNoChange,
                                            unknown, 
                                            unknown, 
                                            unknown, 
@@ -884,9 +878,6 @@ namespace EvbeVex.Databeam
           }
           else
           {
-            const Int32 xlNoChange          = 1;
-            const Int32 xlXMLSpreadsheet    = 46;
-
             object[] args = new object[] { 
                                            fileXml, 
                                            xlXMLSpreadsheet, 
